@@ -1,0 +1,27 @@
+/*
+ * Entry point: creates the game, runs its loop until it exits, and disposes it when the using
+ * block ends.
+ */
+#region Using Statements
+
+#endregion
+
+namespace TwinStickShooter
+{
+    /// <summary>
+    /// The main class.
+    /// </summary>
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            using (Game1 game = new Game1())
+            {
+                game.Run();
+            }
+        }
+    }
+}
