@@ -39,6 +39,7 @@ namespace TwinStickShooter
         public int BulletCount;
         public string strTexture;
         const string TEXTURE_FOLDER = "txtrBullets";
+        [XmlIgnoreAttribute]
         public Texture2D txtrBullet;
 
         public static BulletType Pistol { get { return LoadGun("Pistol"); } }

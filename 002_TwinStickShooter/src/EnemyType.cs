@@ -23,6 +23,7 @@ namespace TwinStickShooter
         public float Speed;
         public int Damage;
         public string strTexture;
+        [XmlIgnoreAttribute]
         public Texture2D txtrEnemy;
         public bool Splitable;
         public string SplitType;

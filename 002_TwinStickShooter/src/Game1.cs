@@ -279,7 +279,7 @@ namespace TwinStickShooter {
             backgroundText.Counter = 0;
             backgroundText.CurrentText = 0;
             backgroundText.ShowPressStart = true;
-            backgroundText.showing = Showing.PressStart;
+            backgroundText.showing = BackgroundText.Showing.PressStart;
             backgroundText.Position = Vector2.Zero;
             backgroundText.Texts.Clear();
             backgroundText.FadeCounter = 1.0f;
@@ -590,6 +590,9 @@ namespace TwinStickShooter {
                         }
                     }
 
+                    if (TryingToConnect) {
+                        WindowsNetwork.Connect(IsHost);
+                    }
                     if (GlobalStuff.Online) {
                         if (!WindowsNetwork.SendAll()) {
                             Exit();
@@ -639,7 +642,7 @@ namespace TwinStickShooter {
                                 }
                                 if (restartUpdate)
                                     continue;
-                                if (!GlobalStuff.Paused && !GlobalStuff.Online) {
+                                if (!GlobalStuff.Paused) {
                                     frame++;
                                     if (Math.IEEERemainder(frame, 30) == 0) {
                                         for (int i = 0; i < Players.Count; i++) {
@@ -776,6 +779,7 @@ namespace TwinStickShooter {
                                     if (!TryingToConnect && !GlobalStuff.Online) {
                                         WindowsNetwork.connected += new WindowsNetwork.Connected(OnlineConnected);
                                         IsHost = true;
+                                        TryingToConnect = true;
                                     }
                                 }
 
@@ -958,12 +962,12 @@ namespace TwinStickShooter {
                                     }
                                     Players[i2].Rotation = values[4];
                                 }
-                                else if (data2[3] == "S" && TryParseFields(data2, 4, Math.Max(3, Players[i2].TotalBulletCount + 1), out values)) {
+                                else if (data2[3] == "S" && TryParseFields(data2, 4, 3 + Players[i2].TotalBulletCount, out values)) {
                                     float VPD = values[0];
                                     int bp = Players[i2].TotalBulletCount;
                                     Vector2 Add = new Vector2(values[1], values[2]);
                                     for (int j = 0; j < bp; j++) {
-                                        float BulletSpeed = values[1 + j];
+                                        float BulletSpeed = values[3 + j];
                                         Bullet B = new Bullet(new BulletType(bp, Players[i2].TotalDamage,
                                             Players[i2].TotalRange, Players[i2].TotalBulletSpeed, Players[i2].TotalShotTime,
                                             Players[i2].TotalSpread, Players[i2].Gun.strTexture, Players[i2].Gun.txtrBullet), Players[i2].Position + Add, BulletSpeed);

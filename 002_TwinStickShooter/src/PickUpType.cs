@@ -18,6 +18,7 @@ namespace TwinStickShooter
 
         // Member variables that will be loaded from the .xml file.
         public string strTexture;
+        [XmlIgnoreAttribute]
         public Texture2D txtrPickUp;
         public int Value;
         public int Count;

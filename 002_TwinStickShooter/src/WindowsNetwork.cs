@@ -40,6 +40,49 @@ namespace TwinStickShooter
         //the new stuff!
         public static NetworkSession networkSession = null;
 
+        /// <summary>
+        /// One step of connecting, taken each frame while the game tries to connect. The host
+        /// creates its session and waits in it; the joiner joins the session it finds, or reports
+        /// that there is none. connected(true) is raised once both players are in the session.
+        /// </summary>
+        public static void Connect(bool host)
+        {
+            if (networkSession == null)
+            {
+                try
+                {
+                    if (host)
+                        networkSession = NetworkSession.Create(NetworkSessionType.SystemLink, 1, 2);
+                    else
+                    {
+                        AvailableNetworkSessionCollection sessions = NetworkSession.Find(NetworkSessionType.SystemLink, 1, null);
+                        if (sessions.Count > 0)
+                            networkSession = NetworkSession.Join(sessions[0]);
+                    }
+                }
+                catch (SocketException)
+                {
+                }
+                if (networkSession == null)
+                {
+                    RaiseConnected(false);
+                    return;
+                }
+            }
+            networkSession.Update();
+            if (networkSession.AllGamers.Count > 1)
+                RaiseConnected(true);
+        }
+
+        // Each attempt subscribes anew, so its handlers are let go once it ends.
+        static void RaiseConnected(bool isConnected)
+        {
+            Connected handler = connected;
+            connected = null;
+            if (handler != null)
+                handler(isConnected);
+        }
+
         public static string GetResponse()
         {
             if (!UseSockets)
