@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
@@ -33,6 +36,8 @@ namespace TwinStickShooter.Tests
             GlobalStuff.SongToPlayNext = 0;
             WindowsNetwork.Online = false;
             WindowsNetwork.networkSession = null;
+            typeof(WindowsNetwork).GetField("NetworkData", Any).SetValue(null, "");
+            NetworkSession.Address = "127.0.0.1:" + FreePort();
             ((System.Collections.IDictionary)typeof(SignedInGamerCollection).GetField("gamers", Any).GetValue(Gamer.SignedInGamers)).Clear();
             ownFolder = saveFolder == null;
             SaveFolder = saveFolder ?? Directory.CreateTempSubdirectory("tss").FullName;
@@ -44,6 +49,15 @@ namespace TwinStickShooter.Tests
             Keys.Clear();
             if (skipIntro)
                 Step(1, TimeSpan.FromSeconds(9));
+        }
+
+        static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public static List<Keys> Keys
@@ -115,7 +129,7 @@ namespace TwinStickShooter.Tests
             Guide.ShowSignIn(1, false);
             Set("ShowProfileSelect", true);
             Set("ProfileSelectIndex", index);
-            Step();
+            Step(2);
             return Players[Players.Count - 1];
         }
 
