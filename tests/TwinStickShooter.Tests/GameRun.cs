@@ -7,6 +7,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using Xunit;
@@ -34,6 +35,8 @@ namespace TwinStickShooter.Tests
                     field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             }
             GlobalStuff.SongToPlayNext = 0;
+            XNAControl.sf = null;
+            typeof(MediaPlayer).GetField("MediaStateChanged", Any).SetValue(null, null);
             WindowsNetwork.Online = false;
             WindowsNetwork.networkSession = null;
             typeof(WindowsNetwork).GetField("NetworkData", Any).SetValue(null, "");
@@ -145,6 +148,8 @@ namespace TwinStickShooter.Tests
         public void Dispose()
         {
             Keys.Clear();
+            typeof(MediaPlayer).GetField("MediaStateChanged", Any).SetValue(null, null);
+            MediaPlayer.Stop();
             if (WindowsNetwork.networkSession != null)
                 WindowsNetwork.networkSession.Dispose();
             Game.Dispose();
