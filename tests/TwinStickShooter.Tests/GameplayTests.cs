@@ -110,7 +110,7 @@ namespace TwinStickShooter.Tests
         }
 
         [Fact]
-        public void SplittingEnemySplitsAndTheFirstBossComesOnceAtLevelNine()
+        public void SplittingEnemySplitsDropperDropsAndTheFirstBossComesOnceAtLevelNine()
         {
             using (GameRun run = new GameRun())
             {
@@ -121,6 +121,13 @@ namespace TwinStickShooter.Tests
                 run.Game.UpdateEnemies();
                 Assert.DoesNotContain(splitter, run.Enemies);
                 Assert.Equal(3, run.Enemies.Count(e => e.EnemyType.strTexture == "Enemy2"));
+
+                run.Enemies.Clear();
+                run.PickUps.Clear();
+                run.AddEnemy("E4", new Vector2(200, 200));
+                for (int i = 0; i < 90; i++)
+                    run.Game.UpdateEnemies();
+                Assert.Equal("Gold", Assert.Single(run.PickUps).PickUpType.strTexture);
 
                 run.Enemies.Clear();
                 player.Level = 9;
@@ -210,12 +217,15 @@ namespace TwinStickShooter.Tests
                 PickUpType forever = PickUpType.Gold;
                 forever.Forever = true;
                 PickUp lasting = new PickUp(forever);
-                fleeting.Position = lasting.Position = new Vector2(100, 100);
+                fleeting.Position = lasting.Position = new Vector2(20, 100);
+                fleeting.Velocity = new Vector2(-10, 0);
                 run.PickUps.Add(fleeting);
                 run.PickUps.Add(lasting);
                 player.Position = new Vector2(1400, 700);
                 player.Shield = 1e9f;
-                run.Step(300);
+                run.Step();
+                Assert.True(fleeting.Velocity.X > 0);
+                run.Step(299);
                 Assert.DoesNotContain(fleeting, run.PickUps);
                 Assert.Contains(lasting, run.PickUps);
             }
