@@ -224,9 +224,11 @@ namespace Microsoft.Xna.Framework.Net
                 {
                     Leave(gamer);
                 }
-                while (gamer.Received.Count >= 4 && gamer.Received.Count >= 4 + BitConverter.ToInt32(gamer.Received.ToArray(), 0))
+                while (gamer.Received.Count >= 4)
                 {
-                    int length = BitConverter.ToInt32(gamer.Received.ToArray(), 0);
+                    int length = BitConverter.ToInt32(gamer.Received.GetRange(0, 4).ToArray(), 0);
+                    if (gamer.Received.Count < 4 + length)
+                        break;
                     byte[] packet = gamer.Received.GetRange(4, length).ToArray();
                     gamer.Received.RemoveRange(0, 4 + length);
                     foreach (LocalNetworkGamer local in localGamers)
