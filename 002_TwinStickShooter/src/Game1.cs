@@ -644,15 +644,16 @@ namespace TwinStickShooter {
                                     continue;
                                 if (!GlobalStuff.Paused) {
                                     frame++;
+                                    for (int i = 0; i < Players.Count; i++) {
+                                        if (!GamePad.GetState(Players[i].playerIndex).IsConnected && Players[i].UsingController) {
+                                            GlobalStuff.Paused = true;
+                                            msgReconnect.Show();
+                                            Players[i].ControllerDisconnected = true;
+
+                                        }
+                                    }
                                     if (Math.IEEERemainder(frame, 30) == 0) {
                                         for (int i = 0; i < Players.Count; i++) {
-                                            if (!GamePad.GetState(Players[i].playerIndex).IsConnected && Players[i].UsingController) {
-                                                GlobalStuff.Paused = true;
-                                                msgReconnect.Show();
-                                                Players[i].ControllerDisconnected = true;
-
-                                            }
-
                                             Players[i].Score -= Players[i].Level * 3 / GlobalStuff.Difficulty;
                                             if (Players[i].Health <= 0) {
                                                 if (GlobalStuff.GameOver == false) {

@@ -328,8 +328,8 @@ namespace TwinStickShooter.Tests
                 run.Step(12);
                 Assert.False(GlobalStuff.Paused);
 
-                // A pad player whose pad is gone at the 30-frame check.
-                run.Set("frame", 59);
+                // A pad player whose pad is gone on a frame between the 30-frame checks.
+                run.Set("frame", 10);
                 player.UsingController = true;
                 run.Step();
                 Assert.True(player.ControllerDisconnected);
