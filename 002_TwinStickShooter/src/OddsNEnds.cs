@@ -198,17 +198,7 @@ namespace TwinStickShooter
 
             public void Update(GamePadState now, GamePadState before, KeyboardState keys)
             {
-                if (Open && Closing)
-                {
-                    Frame--;
-                    if (Frame <= 0)
-                    {
-                        Frame = 0;
-                        Closing = false;
-                        Open = false;
-                    }
-                }
-                else if (Open)
+                if (Open && !Closing)
                 {
                     if (Frame < FrameMax)
                         Frame++;
@@ -223,8 +213,15 @@ namespace TwinStickShooter
                 prevKeys = keys;
             }
 
+            // A closing box shrinks as it is drawn, since a caller may stop updating it once closed.
             public void Draw(SpriteBatch sb)
             {
+                if (Open && Closing && --Frame <= 0)
+                {
+                    Frame = 0;
+                    Closing = false;
+                    Open = false;
+                }
                 if (!Open)
                     return;
                 float scale = (float)Frame / FrameMax;

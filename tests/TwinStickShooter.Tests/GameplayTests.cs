@@ -304,7 +304,7 @@ namespace TwinStickShooter.Tests
                 Player player = run.Join();
                 OddsNEnds.MessageBox over = run.Get<OddsNEnds.MessageBox>("msgGameOver");
                 player.Health = 0;
-                run.Step(30);
+                run.Step(40);
                 Assert.True(over.Open);
                 Assert.True(GlobalStuff.Paused);
                 int score = player.Score;
@@ -339,6 +339,8 @@ namespace TwinStickShooter.Tests
                 run.Tap(Keys.Enter);
                 Assert.False(GlobalStuff.Paused);
                 Assert.False(player.ControllerDisconnected);
+                run.Step(10);
+                Assert.False(run.Get<OddsNEnds.MessageBox>("msgReconnect").Open);
             }
         }
 
