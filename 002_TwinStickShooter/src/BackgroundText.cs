@@ -75,10 +75,9 @@ namespace TwinStickShooter
                     }
                     else
                     {
-                        // At frame 30 the prompt gives way to a high-score text. showing jumps to
-                        // Controls, so when that text ends the next one added is the "Other
-                        // Players?" prompt.
-                        showing = Showing.Controls;
+                        // At frame 30 the prompt gives way to a high-score text. When that text
+                        // ends the controls text follows.
+                        showing = Showing.Highscore;
                         Texts.Add(new DrawingText(new string[] { "Highscore: " + Highscore.ToString() }, PlayerPosition));
                     }
                 }
@@ -92,14 +91,12 @@ namespace TwinStickShooter
                     if (Texts[i].Update())
                     {
 
-                        // This is a plain if, not else if. From Highscore, the Controls branch
-                        // below also runs in the same pass and a second text is added.
                         if (showing == Showing.Highscore)
                         {
                             Texts.Add(new DrawingText(new string[] { "Controls:", "Left Thumbstick moves", "Right Thumbstick shoots" }, PlayerPosition));
                             showing = Showing.Controls;
                         }
-                        if (showing == Showing.Controls)
+                        else if (showing == Showing.Controls)
                         {
                             Texts.Add(new DrawingText(new string[] { "Other Players?", "Press Start" }, PlayerPosition));
                             showing = Showing.Instructions;
@@ -333,7 +330,7 @@ class DrawingText
         Counter++;
         // Fade-in reduces to Counter / MinFade; frame 15 of 30 gives 0.5, reaching 1 at frame 30.
         // Middle frames keep that value. In the fade-out window alpha is (MaxCounter - Counter) /
-        // (MaxCounter - MaxFade), which reaches 0 at MaxCounter.
+        // MaxFade, which falls from 1 to 0 at MaxCounter.
         if (Counter <= MinFade)
             //first fade = esoteric
             FadeCounter = 1 - (MinFade - Counter) / MinFade;
@@ -341,7 +338,7 @@ class DrawingText
         else if (Counter >= MaxCounter - MaxFade && Counter <= MaxCounter)
         {
             //this is the last fade = exoteric
-            FadeCounter = (MaxCounter - Counter) / (MaxCounter - MaxFade);
+            FadeCounter = (MaxCounter - Counter) / MaxFade;
         }
         else if (Counter > MaxCounter)
         {

@@ -37,8 +37,13 @@ namespace TwinStickShooter.Tests
 
                 player.Shield = 1e9f;
                 run.Step(30);
-                Assert.Equal("Highscore: 1000", run.Attract.Texts.Single().Text[0]);
-                run.Step(242);
+                DrawingText highscore = run.Attract.Texts.Single();
+                Assert.Equal("Highscore: 1000", highscore.Text[0]);
+                run.Step(211 - highscore.Counter);
+                Assert.InRange(highscore.FadeCounter, 0.9f, 1f);
+                run.Step(31);
+                Assert.Equal("Controls:", run.Attract.Texts.Single().Text[0]);
+                run.Step(241);
                 Assert.Equal("Other Players?", run.Attract.Texts.Single().Text[0]);
             }
         }
