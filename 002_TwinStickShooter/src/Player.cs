@@ -378,7 +378,7 @@ namespace TwinStickShooter
                     STuff = "^" + Key + "*Pl*" + OnlineFrame + "*Pos*" + (int)(Position.X) + "*" + (int)(Position.Y) + "*" + this.VelocityDirection.X + "*" + this.VelocityDirection.Y + "*" + Rotation;
                     for (int i = 0; i < GunPositions.Count; i++)
                     {
-                        Vector2 offset = new Vector2((float)Math.Cos(Rotation) * GunPositions[i].X + (float)Math.Sin(Rotation) * GunPositions[i].Y,
+                        Vector2 offset = new Vector2((float)Math.Cos(Rotation) * GunPositions[i].X - (float)Math.Sin(Rotation) * GunPositions[i].Y,
                             (float)Math.Sin(Rotation) * GunPositions[i].X + (float)Math.Cos(Rotation) * GunPositions[i].Y);
                         STuff += "^" + Key + "*Pl*" + OnlineFrame + "*S*" + TotalBulletSpeed + "*" + (int)(offset.X) + "*" + (int)(offset.Y);
                         for (int j = 0; j < TotalBulletCount; j++)

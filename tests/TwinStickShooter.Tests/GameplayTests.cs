@@ -75,6 +75,12 @@ namespace TwinStickShooter.Tests
                 Assert.Equal(2 * 5, player.Bullets.Count);
                 foreach (Bullet bullet in player.Bullets)
                     Assert.InRange(bullet.Rotation, angle - player.TotalSpread - 0.001f, angle + player.TotalSpread + 0.001f);
+
+                // Facing right, a gun at the nose fires from in front of the player.
+                player.Bullets.Clear();
+                player.GunPositions = new List<Vector2> { new Vector2(0, -12) };
+                Shoot(run, player, aim);
+                Assert.Equal(player.Position + new Vector2(12, 0), player.Bullets[0].Position);
             }
         }
 
