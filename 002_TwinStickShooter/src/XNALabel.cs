@@ -38,7 +38,7 @@ namespace TwinStickShooter
                         OddsNEnds.WordWrap(sf, sb, Text, new Rectangle((int)(Position.X + ParentPos.X), (int)(Position.Y + ParentPos.Y), (int)Size.X, (int)Size.Y),
                             0, 0, FontColor, newline);
                     }
-                    else
+                    else if (sf != null && Text != null)
                     {
                         sb.DrawString(sf, Text, new Vector2(Position.X + ParentPos.X,
                            Position.Y + ParentPos.Y + Size.Y / 2 - sf.MeasureString(Text).Y / 2), FontColor);

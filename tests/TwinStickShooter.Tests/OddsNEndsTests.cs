@@ -137,6 +137,10 @@ namespace TwinStickShooter.Tests
                     inLine = red;
                 }
                 Assert.InRange(lines, 3, 8);
+
+                sb.Begin();
+                new XNALabel(run.Game.Content, 1, Vector2.Zero, new Vector2(200, 20), null, false).Draw(sb, Vector2.Zero);
+                sb.End();
             }
         }
     }
