@@ -22,8 +22,8 @@ namespace TwinStickShooter
 
             XmlSerializer serializer = new XmlSerializer(typeof(TemporaryUpgrade));
             System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            Stream xmlStream = assembly.GetManifestResourceStream("TwinStickShooter.dataTempUpgrades." + TempUpgradeType + ".xml");
-            temp = (TemporaryUpgrade)serializer.Deserialize(xmlStream);
+            using (Stream xmlStream = assembly.GetManifestResourceStream("TwinStickShooter.dataTempUpgrades." + TempUpgradeType + ".xml"))
+                temp = (TemporaryUpgrade)serializer.Deserialize(xmlStream);
 
             return temp;
         }
@@ -63,8 +63,8 @@ namespace TwinStickShooter
 
             XmlSerializer serializer = new XmlSerializer(typeof(BulletType));
             System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            Stream xmlStream = assembly.GetManifestResourceStream("TwinStickShooter.dataGuns." + gunType + ".xml");
-            temp = (BulletType)serializer.Deserialize(xmlStream);
+            using (Stream xmlStream = assembly.GetManifestResourceStream("TwinStickShooter.dataGuns." + gunType + ".xml"))
+                temp = (BulletType)serializer.Deserialize(xmlStream);
             temp.txtrBullet = GlobalStuff.Content.Load<Texture2D>(TEXTURE_FOLDER + "/" + temp.strTexture);
             temp.Speed = temp.Speed * (GlobalStuff.TargetElapsedTime.Milliseconds / 16);
 

@@ -117,7 +117,7 @@ namespace TwinStickShooter
             }
 
             sb.Draw(EnemyType.txtrEnemy, Position,
-                null, new Color(EnemyType.R, EnemyType.G, EnemyType.B), Rotation, new Vector2(EnemyType.txtrEnemy.Width / 2 * Scale, EnemyType.txtrEnemy.Height / 2 * Scale), Scale, SpriteEffects.None, 0);
+                null, new Color(EnemyType.R, EnemyType.G, EnemyType.B), Rotation, new Vector2(EnemyType.txtrEnemy.Width / 2, EnemyType.txtrEnemy.Height / 2), Scale, SpriteEffects.None, 0);
 
             if (EnemyType.Effect != null && EnemyType.Effect != "")
             {

@@ -45,7 +45,8 @@ namespace TwinStickShooter
         {
             EnemyType result;
             XmlSerializer xmlSerial = new XmlSerializer(typeof(EnemyType));
-            result = (EnemyType)xmlSerial.Deserialize(Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataEnemies." + enemyType + ".xml"));
+            using (System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataEnemies." + enemyType + ".xml"))
+                result = (EnemyType)xmlSerial.Deserialize(stream);
             result.txtrEnemy = GlobalStuff.Content.Load<Texture2D>(TEXTURE_FOLDER + "/" + result.strTexture);
             result.Speed *= (GlobalStuff.TargetElapsedTime.Milliseconds / 16);
             return result;

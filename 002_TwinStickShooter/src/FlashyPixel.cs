@@ -87,7 +87,7 @@ namespace TwinStickShooter
             Color Flash;
 
             Random r = new Random();
-            int temp = (int)Math.IEEERemainder(Timer / 3, 6);
+            int temp = Timer / 3 % 6;
             if (temp == 0)
                 Flash = new Color(0f, 0f, 1f);
             else if (temp == 1)

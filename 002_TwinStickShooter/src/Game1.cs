@@ -165,11 +165,11 @@ namespace TwinStickShooter {
         private void LoadEnemies() {
             int i = 1;
 
-            while (Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataEnemies.E" + i.ToString() + ".xml") != null) {
+            while (Assembly.GetExecutingAssembly().GetManifestResourceInfo("TwinStickShooter.dataEnemies.E" + i.ToString() + ".xml") != null) {
                 i++;
             }
             i = 1;
-            while (Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataEnemies.B" + i.ToString() + ".xml") != null) {
+            while (Assembly.GetExecutingAssembly().GetManifestResourceInfo("TwinStickShooter.dataEnemies.B" + i.ToString() + ".xml") != null) {
                 i++;
             }
 
@@ -384,7 +384,7 @@ namespace TwinStickShooter {
                         int randomNumber = random.Next(Math.Max(Min, 0), (int)(90 * ((float)TempLevel / 2)));
                         Enemy enemy = null;
                         int j = 1;
-                        while (Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataEnemies.E" + j.ToString() + ".xml") != null) {
+                        while (Assembly.GetExecutingAssembly().GetManifestResourceInfo("TwinStickShooter.dataEnemies.E" + j.ToString() + ".xml") != null) {
                             EnemyType type = EnemyType.LoadEnemy("E" + j.ToString());
                             if (randomNumber < type.Rarity) {
                                 EnemyTypes = "E" + j.ToString();
@@ -394,7 +394,7 @@ namespace TwinStickShooter {
                             j++;
                         }
                         j = 1;
-                        while (Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataEnemies.B" + j.ToString() + ".xml") != null) {
+                        while (Assembly.GetExecutingAssembly().GetManifestResourceInfo("TwinStickShooter.dataEnemies.B" + j.ToString() + ".xml") != null) {
                             EnemyType type = EnemyType.LoadEnemy("B" + j.ToString());
                             if ((Players[i].Level >= (j * 9)) && (Players[i].BossShowed[j - 1] == false) && (Players[i].playerData.BossKilled[j - 1] == false)) {
                                 EnemyTypes = "B" + j.ToString();
@@ -632,7 +632,7 @@ namespace TwinStickShooter {
 
                                     msgGameOver.Update(GamePad.GetState(Players[i].playerIndex), Players[i].PrevGS, Keyboard.GetState());
                                     msgGameCompleted.Update(GamePad.GetState(Players[i].playerIndex), Players[i].PrevGS, Keyboard.GetState());
-                                    msgNoSaving.Update(GamePad.GetState(Players[i].playerIndex), GlobalStuff.PrevGS[i], Keyboard.GetState());
+                                    msgNoSaving.Update(GamePad.GetState(Players[i].playerIndex), GlobalStuff.PrevGS[(int)Players[i].playerIndex], Keyboard.GetState());
                                     msgStartMenu.Update(GamePad.GetState(Players[i].playerIndex), Players[i].PrevGS, Keyboard.GetState());
 
                                     if (Players.Count == 0) {
@@ -1162,7 +1162,7 @@ namespace TwinStickShooter {
                         spriteBatch.DrawString(MessageFont, "Level: " + Players[3].Level.ToString(), new Vector2(view.TitleSafeArea.X + view.TitleSafeArea.Width - LevelBar.Width / 2 - MessageFont.MeasureString("Level: " + Players[3].Level.ToString()).X / 2, TextPos + view.TitleSafeArea.Height / 2 + LevelBar.Height / 2 - MessageFont.MeasureString("Level: " + Players[3].Level.ToString()).Y / 2), Color.Black);
                     TextPos += LevelBar.Height;
 
-                    if (Players[0].Shield > 0 || (Players.Count > 1 && Players[1].Shield > 0)) {
+                    if (Players[0].Shield > 0 || (Players.Count > 1 && Players[1].Shield > 0) || (Players.Count > 2 && Players[2].Shield > 0) || (Players.Count > 3 && Players[3].Shield > 0)) {
                         spriteBatch.End();
 
                         effect.Parameters["frame"].SetValue(frame / 50.0f);
@@ -1221,7 +1221,7 @@ namespace TwinStickShooter {
                     }
                     TextPos += (int)MessageFont.MeasureString("Gold").Y;
 
-                    if (Players[0].Upgrading || (Players.Count > 1 && Players[1].Upgrading)) {
+                    if (Players[0].Upgrading || (Players.Count > 1 && Players[1].Upgrading) || (Players.Count > 2 && Players[2].Upgrading) || (Players.Count > 3 && Players[3].Upgrading)) {
                         spriteBatch.End();
 
                         effect.Parameters["frame"].SetValue(frame / 25.0f);

@@ -62,7 +62,8 @@ namespace TwinStickShooter
 
             // Serializing tool to read values from .xml file.
             XmlSerializer xmls = new XmlSerializer(typeof(PickUpType));
-            thePickUpType = (PickUpType)xmls.Deserialize(Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataPickUps." + pickUpType + ".xml"));
+            using (System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataPickUps." + pickUpType + ".xml"))
+                thePickUpType = (PickUpType)xmls.Deserialize(stream);
             thePickUpType.txtrPickUp = GlobalStuff.Content.Load<Texture2D>("txtrPickUps/" + thePickUpType.strTexture);
 
             return thePickUpType;

@@ -17,7 +17,8 @@ namespace TwinStickShooter
         {
             Upgrade result;
             XmlSerializer xmlSerial = new XmlSerializer(typeof(Upgrade));
-            result = (Upgrade)xmlSerial.Deserialize(Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataUpgrades." + upgrade + ".xml"));
+            using (System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataUpgrades." + upgrade + ".xml"))
+                result = (Upgrade)xmlSerial.Deserialize(stream);
             return result;
         }
     }
