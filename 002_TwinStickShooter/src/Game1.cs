@@ -946,9 +946,9 @@ namespace TwinStickShooter {
                         }
                         int i2 = FindPlayerIndexByKey(key);
 
-                        short onlineFrame;
+                        int onlineFrame;
                         if (i2 != -1 && data2.Length > 3) {
-                            if (data2[2] != "N" && short.TryParse(data2[2], out onlineFrame) && onlineFrame >= Players[i2].OnlineFrame) {
+                            if (data2[2] != "N" && int.TryParse(data2[2], out onlineFrame) && onlineFrame >= Players[i2].OnlineFrame) {
                                 Players[i2].OnlineFrame = onlineFrame;
                                 float[] values;
                                 if (data2[3] == "Pos" && TryParseFields(data2, 4, 5, out values)) {

@@ -70,6 +70,11 @@ namespace TwinStickShooter.Tests
                 for (int i = 0; i < angles.Length; i++)
                     Assert.Equal(angles[i], remote.Bullets[i].Rotation, 0.0001f);
 
+                // Frame numbers go on past a short's range in a game of some twenty minutes.
+                Send(host, "^A7*Pl*40000*Pos*500*260*0*0*0");
+                run.Step();
+                Assert.Equal(new Vector2(500, 260), remote.Position);
+
                 Send(host, "^A20*E*N*E1*400*300*2");
                 run.Step();
                 Assert.Contains(run.Enemies, e => e.Key == "A20");
