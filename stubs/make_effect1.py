@@ -11,7 +11,7 @@ import os
 import struct
 
 TECHNIQUES = ["ColorSlide", "ColorSlideC4", "ColorSlideX", "ColorSlideBlueX", "ColorSlidePulse"]
-OUT = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "002_TwinStickShooter", "Content", "Effect1.xnb")
+OUT = os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "TwinStickShooter", "Content", "Effect1.xnb")
 
 
 def seven_bit(n):
