@@ -15,7 +15,7 @@ namespace TwinStickShooter {
     /// This is the main type for your game.
     /// </summary>
     public class Game1 : Microsoft.Xna.Framework.Game {
-        private EltaTia Intro;
+        private SplashScreen Intro;
         private bool ShowingIntro = true;
         GraphicsDeviceManager graphics;
         SpriteBatch spriteBatch;
@@ -125,7 +125,7 @@ namespace TwinStickShooter {
             backgroundText = new BackgroundText();
             BackgroundMap = Content.Load<Texture2D>(@"txtrUI\BackgroundMap");
 
-            Intro = new EltaTia();
+            Intro = new SplashScreen();
 
             GlobalStuff.Difficulty = 1;
 

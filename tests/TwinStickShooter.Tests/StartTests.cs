@@ -12,7 +12,7 @@ namespace TwinStickShooter.Tests
             {
                 run.Step(230);
                 Assert.True(run.Get<bool>("ShowingIntro"));
-                Assert.True(run.Get<EltaTia>("Intro").ElapsedTime > 7.5f);
+                Assert.True(run.Get<SplashScreen>("Intro").ElapsedTime > 7.5f);
                 run.Step(20);
                 Assert.False(run.Get<bool>("ShowingIntro"));
                 Assert.Same(run.Get<System.Collections.Generic.List<Song>>("Songs")[0], MediaPlayer.Queue.ActiveSong);

@@ -16,7 +16,7 @@ using Microsoft.Xna.Framework.Storage;
 
 namespace TwinStickShooter
 {
-    class EltaTia
+    class SplashScreen
     {
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace TwinStickShooter
         /// </summary>
         bool buzzPlayed = false;
 
-        public EltaTia()
+        public SplashScreen()
         {
 
             Tap = GlobalStuff.Content.Load<Texture2D>("TAP\\Tap");
