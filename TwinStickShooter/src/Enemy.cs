@@ -37,7 +37,7 @@ namespace TwinStickShooter
             Health = EnemyType.Health;
             this.EnemyType = EnemyType;
             this.EnemyType.Speed += 0.5f * (GlobalStuff.Difficulty - 1);
-            this.EnemyType.Speed = (float)Math.Min(this.EnemyType.Speed, MaxSpeed);
+            this.EnemyType.Speed = Math.Min(this.EnemyType.Speed, MaxSpeed);
         }
 
         public bool Update(ref List<Player> Player)
@@ -110,8 +110,7 @@ namespace TwinStickShooter
             if (EnemyType.Effect != null && EnemyType.Effect != "")
             {
                 sb.End();
-                float Temp2 = (float)Math.Pow((float)Math.IEEERemainder((double)DrawFrame, (double)31) / (float)30, (double)(1));
-                effect.Parameters["frame"].SetValue(Temp2);
+                effect.Parameters["frame"].SetValue((float)Math.IEEERemainder(DrawFrame, 31) / 30);
                 effect.CurrentTechnique = effect.Techniques[EnemyType.Effect];
                 sb.Begin(SpriteSortMode.Texture, BlendState.NonPremultiplied, null, null, null, effect, Matrix.CreateTranslation(new Vector3(MapPosition, 0)));
             }

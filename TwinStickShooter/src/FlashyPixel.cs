@@ -105,7 +105,7 @@ namespace TwinStickShooter
 
 
             int ArrayCoord = MatchValue();
-            sb.Draw(txtrFlashies[ArrayCoord], Position, null, new Color(Flash.R / 255f, Flash.G / 255f, Flash.B / 255f, (float)Math.Sqrt((1 - ((float)Timer / (float)MaxTimer)))), Rotation, new Vector2(txtrFlashies[ArrayCoord].Width / 2, txtrFlashies[ArrayCoord].Height / 2), new Vector2(1, 1), SpriteEffects.None, 0);
+            sb.Draw(txtrFlashies[ArrayCoord], Position, null, new Color(Flash.R / 255f, Flash.G / 255f, Flash.B / 255f, (float)Math.Sqrt(1 - (float)Timer / MaxTimer)), Rotation, new Vector2(txtrFlashies[ArrayCoord].Width / 2, txtrFlashies[ArrayCoord].Height / 2), new Vector2(1, 1), SpriteEffects.None, 0);
 
         }
 

@@ -291,7 +291,7 @@ namespace TwinStickShooter {
             PickUps.Clear();
             FlashyPixels.Clear();
             for (int i = 0; i < GlobalStuff.PlayerJoined.Length; i++) {
-                GlobalStuff.PrevGS[i] = GamePad.GetState((PlayerIndex)(i));
+                GlobalStuff.PrevGS[i] = GamePad.GetState((PlayerIndex)i);
             }
         }
 
@@ -322,8 +322,8 @@ namespace TwinStickShooter {
                 Vector2 MapPositionTot = Vector2.Zero;
                 for (int i = 0; i < Players.Count; i++) {
                     Players[i].Fired = false;
-                    float playerWidth = Players[i].txtrPlayer.Width / 2 * (float)Math.Abs(Math.Cos((double)(Players[i].Rotation))) + (Players[i].txtrPlayer.Height / 2) * (float)Math.Abs(Math.Sin((double)(Players[i].Rotation)));
-                    float playerHeight = (Players[i].txtrPlayer.Height / 2) * (float)Math.Abs(Math.Cos((double)(Players[i].Rotation))) + Players[i].txtrPlayer.Width / 2 * (float)Math.Abs(Math.Sin((double)(Players[i].Rotation)));
+                    float playerWidth = Players[i].txtrPlayer.Width / 2 * (float)Math.Abs(Math.Cos(Players[i].Rotation)) + (Players[i].txtrPlayer.Height / 2) * (float)Math.Abs(Math.Sin(Players[i].Rotation));
+                    float playerHeight = (Players[i].txtrPlayer.Height / 2) * (float)Math.Abs(Math.Cos(Players[i].Rotation)) + Players[i].txtrPlayer.Width / 2 * (float)Math.Abs(Math.Sin(Players[i].Rotation));
                     Players[i].Update(MapPosition);
 
                     if (Players[i].Position.X - playerWidth <= view.TitleSafeArea.X) {
@@ -479,7 +479,7 @@ namespace TwinStickShooter {
                         }
                     }
                     if (Enemies[i].EnemyType.PickUpDrop) {
-                        if (((int)Math.IEEERemainder((double)Enemies[i].Frame, Enemies[i].EnemyType.DropFrequency)) == 0) {
+                        if (((int)Math.IEEERemainder(Enemies[i].Frame, Enemies[i].EnemyType.DropFrequency)) == 0) {
                             PickUp pickUp = new PickUp(PickUpType.LoadPickUp(Enemies[i].EnemyType.PickUp));
                             pickUp.Position = Enemies[i].Position;
                             pickUp.Key = NewKey();
@@ -519,7 +519,7 @@ namespace TwinStickShooter {
                     FlashyPixel pixel = new FlashyPixel(random);
                     pixel.Position = enemy.Position;
                     float Speed = random.Next(pixel.MinSpeed, pixel.MaxSpeed);
-                    pixel.Velocity = new Vector2(Speed * (float)Math.Cos((double)angle), Speed * (float)Math.Sin((double)angle));
+                    pixel.Velocity = new Vector2(Speed * (float)Math.Cos(angle), Speed * (float)Math.Sin(angle));
                     pixel.Value = 1;
                     for (int j = 0; j < FlashyPixel.FlashieNumbers.Length; j++) {
                         if (enemy.EnemyType.Experience * 10 - i > (10 / (Math.Max(1, (((FlashyPixels.Count - 500 / Players.Count)) / (100 / Players.Count)))) / Math.Max(1, ((float)(Players[0].Level - 20) / 1.5f)) * FlashyPixel.FlashieNumbers[j])) {
@@ -813,7 +813,7 @@ namespace TwinStickShooter {
                         if (key.IsKeyDown(Keys.Enter)) {
                             if (!GlobalStuff.PlayerJoined[3]) {
                                 GlobalStuff.PlayerJoined[3] = true;
-                                LoadPlayer((PlayerIndex)3);
+                                LoadPlayer(PlayerIndex.Four);
                                 if (Players.Count == 1) {
                                     backgroundText.Position = Players[0].Position;
                                     UpdatePlayers();
@@ -937,7 +937,7 @@ namespace TwinStickShooter {
                         if (data2[2] == "N") {
                             if (FindPlayerIndexByKey(key) == -1) {
                                 PlayerData parse = new PlayerData();
-                                Player p = new Player(Content.Load<Texture2D>("txtrPlayer/Player"), parse, (PlayerIndex)(0));
+                                Player p = new Player(Content.Load<Texture2D>("txtrPlayer/Player"), parse, PlayerIndex.One);
                                 p.Position = new Vector2(MapSize.X / 2, MapSize.Y / 2);
                                 p.Key = key;
                                 p.Local = false;
@@ -1058,7 +1058,7 @@ namespace TwinStickShooter {
             }
             else {
                 if (Players.Count > 0) {
-                    Color color = new Color(0, 0, 0, 1.0f);
+                    Color color = Color.Black;
                     if (Players[0].Hit == true || (Players.Count > 1 && Players[1].Hit == true) || (Players.Count > 2 && Players[2].Hit == true) || (Players.Count > 3 && Players[3].Hit == true)) {
                         color = Color.Red;
                     }
@@ -1109,19 +1109,19 @@ namespace TwinStickShooter {
 
 
                     spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X, TextPos, HealthBar.Width, HealthBar.Height), null, new Color(1.0f, 1.0f, 1.0f, 0.3f));
-                    spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X, TextPos, (int)((((float)Players[0].Health / (float)Players[0].MaxHealth)) * HealthBar.Width), HealthBar.Height), new Rectangle(0, 0, (int)((((float)Players[0].Health / (float)Players[0].MaxHealth)) * HealthBar.Width), HealthBar.Height), Color.White);
+                    spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X, TextPos, (int)(((float)Players[0].Health / Players[0].MaxHealth) * HealthBar.Width), HealthBar.Height), new Rectangle(0, 0, (int)(((float)Players[0].Health / Players[0].MaxHealth) * HealthBar.Width), HealthBar.Height), Color.White);
 
                     if (Players.Count >= 2) {
                         spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X + view.TitleSafeArea.Width - HealthBar.Width, TextPos, HealthBar.Width, HealthBar.Height), null, new Color(1.0f, 1.0f, 1.0f, 0.3f));
-                        spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X + view.TitleSafeArea.Width - HealthBar.Width, TextPos, (int)(((float)Players[1].Health / (float)Players[1].MaxHealth) * HealthBar.Width), HealthBar.Height), new Rectangle(0, 0, (int)(((float)Players[1].Health / (float)Players[1].MaxHealth) * HealthBar.Width), HealthBar.Height), Color.White);
+                        spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X + view.TitleSafeArea.Width - HealthBar.Width, TextPos, (int)(((float)Players[1].Health / Players[1].MaxHealth) * HealthBar.Width), HealthBar.Height), new Rectangle(0, 0, (int)(((float)Players[1].Health / Players[1].MaxHealth) * HealthBar.Width), HealthBar.Height), Color.White);
                     }
                     if (Players.Count >= 3) {
                         spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X, TextPos + view.TitleSafeArea.Height / 2, HealthBar.Width, HealthBar.Height), null, new Color(1.0f, 1.0f, 1.0f, 0.3f));
-                        spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X, TextPos + view.TitleSafeArea.Height / 2, (int)((((float)Players[2].Health / (float)Players[2].MaxHealth)) * HealthBar.Width), HealthBar.Height), new Rectangle(0, 0, (int)((((float)Players[2].Health / (float)Players[2].MaxHealth)) * HealthBar.Width), HealthBar.Height), Color.White);
+                        spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X, TextPos + view.TitleSafeArea.Height / 2, (int)(((float)Players[2].Health / Players[2].MaxHealth) * HealthBar.Width), HealthBar.Height), new Rectangle(0, 0, (int)(((float)Players[2].Health / Players[2].MaxHealth) * HealthBar.Width), HealthBar.Height), Color.White);
                     }
                     if (Players.Count >= 4) {
                         spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X + view.TitleSafeArea.Width - HealthBar.Width, TextPos + view.TitleSafeArea.Height / 2, HealthBar.Width, HealthBar.Height), null, new Color(1.0f, 1.0f, 1.0f, 0.3f));
-                        spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X + view.TitleSafeArea.Width - HealthBar.Width, TextPos + view.TitleSafeArea.Height / 2, (int)(((float)Players[3].Health / (float)Players[3].MaxHealth) * HealthBar.Width), HealthBar.Height), new Rectangle(0, 0, (int)(((float)Players[3].Health / (float)Players[3].MaxHealth) * HealthBar.Width), HealthBar.Height), Color.White);
+                        spriteBatch.Draw(HealthBar, new Rectangle(view.TitleSafeArea.X + view.TitleSafeArea.Width - HealthBar.Width, TextPos + view.TitleSafeArea.Height / 2, (int)(((float)Players[3].Health / Players[3].MaxHealth) * HealthBar.Width), HealthBar.Height), new Rectangle(0, 0, (int)(((float)Players[3].Health / Players[3].MaxHealth) * HealthBar.Width), HealthBar.Height), Color.White);
                     }
                     TextPos += HealthBar.Height;
                     spriteBatch.End();

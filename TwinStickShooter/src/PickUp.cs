@@ -115,7 +115,7 @@ namespace TwinStickShooter
                             {
                                 // For a remote player the effect lands on a fresh Player, so
                                 // Player[i] is untouched. Only the returned consumed flag is used.
-                                Player Dummie = new Player(GlobalStuff.Content.Load<Texture2D>("txtrPlayer\\Player"), new PlayerData(), new PlayerIndex());
+                                Player Dummie = new Player(GlobalStuff.Content.Load<Texture2D>("txtrPlayer\\Player"), new PlayerData(), PlayerIndex.One);
                                 return AddPickUp(PickUpType, ref Dummie);
                             }
                         }
@@ -242,7 +242,7 @@ namespace TwinStickShooter
 
             float alpha;
             if (!PickUpType.Forever)
-                alpha = (float)Math.Sqrt(((float)Timer) / ((float)MaxTimer));
+                alpha = (float)Math.Sqrt((float)Timer / MaxTimer);
             else alpha = 1;
             // Ends the caller's batch and opens a new one with this effect. The caller must
             // already have begun a batch and must end the one left open.
@@ -250,9 +250,7 @@ namespace TwinStickShooter
 
             // IEEERemainder rounds to the nearest multiple, so the value runs from about -0.5 to
             // 0.5. For example, DrawFrame 20 gives 20 - 31 = -11, then -11 / 30 ≈ -0.37.
-            float someFloat = (float)Math.Pow(((float)(Math.IEEERemainder(DrawFrame, 31))) / 30, 1);
-
-            effect.Parameters["frame"].SetValue(someFloat);
+            effect.Parameters["frame"].SetValue((float)Math.IEEERemainder(DrawFrame, 31) / 30);
             effect.CurrentTechnique = effect.Techniques["ColorSlidePulse"];
 
             // Translating by MapPosition maps the item's world position onto the screen.

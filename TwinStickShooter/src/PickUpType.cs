@@ -64,7 +64,7 @@ namespace TwinStickShooter
             XmlSerializer xmls = new XmlSerializer(typeof(PickUpType));
             using (System.IO.Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("TwinStickShooter.dataPickUps." + pickUpType + ".xml"))
                 thePickUpType = (PickUpType)xmls.Deserialize(stream);
-            thePickUpType.txtrPickUp = GlobalStuff.Content.Load<Texture2D>("txtrPickUps/" + thePickUpType.strTexture);
+            thePickUpType.txtrPickUp = GlobalStuff.Content.Load<Texture2D>(TEXTURE_FOLDER + "/" + thePickUpType.strTexture);
 
             return thePickUpType;
         }

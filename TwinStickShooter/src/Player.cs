@@ -194,7 +194,6 @@ namespace TwinStickShooter
             TempUpgrades = new List<TemporaryUpgrade>();
             UpgradeNames = new List<string>();
             Upgrades = new List<Upgrade>();
-            Upgrades = new List<Upgrade>();
             BulletTypes = new List<BulletType>();
             BulletTypes.Add(BulletType.LoadGun("Pistol"));
             Gun = BulletTypes[0];
@@ -384,11 +383,11 @@ namespace TwinStickShooter
                         for (int j = 0; j < TotalBulletCount; j++)
                         {
                             Score--;
-                            float RotationTemp = OddsNEnds.ATan(VelocityDirection) - (float)(Math.PI / 2) + random.Next((int)(-TotalSpread * 1000f), (int)(TotalSpread * 1000f)) / 1000f;
+                            float RotationTemp = OddsNEnds.ATan(VelocityDirection) - MathHelper.PiOver2 + random.Next((int)(-TotalSpread * 1000f), (int)(TotalSpread * 1000f)) / 1000f;
                             STuff += "*" + RotationTemp;
                             Vector2 Velocity = new Vector2((float)Math.Cos(RotationTemp), (float)Math.Sin(RotationTemp));
                             Bullet bullet = new Bullet(new BulletType(TotalBulletCount, TotalDamage / Math.Max(1,(GlobalStuff.Difficulty / 2)), TotalRange, TotalBulletSpeed, TotalShotTime, TotalSpread, Gun.strTexture, Gun.txtrBullet), Position + offset,
-                                OddsNEnds.ATan(Velocity) - (float)(Math.PI / 2));
+                                OddsNEnds.ATan(Velocity) - MathHelper.PiOver2);
                             bullet.ParentVelocity = TotalPlayerSpeed * Velocity;
                             Bullets.Add(bullet);
                         }
