@@ -30,12 +30,6 @@ namespace TwinStickShooter
             Rotation = r.Next(0, 628) / 100f;
 
             Friction = 0.5f * (GlobalStuff.TargetElapsedTime.Milliseconds / 16f);
-
-            Color[] c = new Color[16];
-            for (int i = 0; i < c.Length; i++)
-            {
-                c[i] = Color.White;
-            }
         }
 
         public int MatchValue()
@@ -86,19 +80,18 @@ namespace TwinStickShooter
         {
             Color Flash;
 
-            Random r = new Random();
-            int temp = Timer / 3 % 6;
-            if (temp == 0)
+            int colorIndex = Timer / 3 % 6;
+            if (colorIndex == 0)
                 Flash = new Color(0f, 0f, 1f);
-            else if (temp == 1)
+            else if (colorIndex == 1)
                 Flash = new Color(0f, 1f, 0f);
-            else if (temp == 2)
+            else if (colorIndex == 2)
                 Flash = new Color(1f, 0f, 0f);
-            else if (temp == 3)
+            else if (colorIndex == 3)
                 Flash = new Color(1f, 0f, 1f);
-            else if (temp == 4)
+            else if (colorIndex == 4)
                 Flash = new Color(1f, 1f, 0f);
-            else if (temp == 5)
+            else if (colorIndex == 5)
                 Flash = new Color(0f, 1f, 1f);
             else
                 Flash = new Color(1f, 1f, 1f);
