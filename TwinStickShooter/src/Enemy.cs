@@ -50,11 +50,11 @@ namespace TwinStickShooter
             Difference = Chasee.Position - Position;
             for (int p = 0; p < Player.Count; p++)
             {
-                int BB = 100;
+                int ChaseMargin = 100;
                 if (GlobalStuff.Online)
-                    BB = 0;
+                    ChaseMargin = 0;
                 // chase the closest player
-                if (Chasee == null || (Player[p].Position - Position).Length() < Difference.Length() - BB)
+                if (Chasee == null || (Player[p].Position - Position).Length() < Difference.Length() - ChaseMargin)
                 {
                     Chasee = Player[p];
                     Difference = Player[p].Position - Position;

@@ -87,9 +87,9 @@ namespace TwinStickShooter {
         }
 
         private void LoadPlayer(PlayerIndex playerIndex) {
-            PlayerData parse = new PlayerData();
+            PlayerData playerData = new PlayerData();
 
-            Player p = new Player(Content.Load<Texture2D>("txtrPlayer/Player"), parse, playerIndex);
+            Player p = new Player(Content.Load<Texture2D>("txtrPlayer/Player"), playerData, playerIndex);
             p.Position = new Vector2(MapSize.X / 2, MapSize.Y / 2);
             p.Key = NewKey();
             Players.Add(p);
@@ -880,45 +880,45 @@ namespace TwinStickShooter {
 
         private void RecieveData(string data) {
             if (data != "" && data != null) {
-                string[] DataArray = data.Split(new char[] { '^' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] messages = data.Split(new char[] { '^' }, StringSplitOptions.RemoveEmptyEntries);
 
-                for (int i = 0; i < DataArray.Length; i++) {
-                    string[] data2 = DataArray[i].Split(new char[] { '*' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (data2.Length < 3)
+                for (int i = 0; i < messages.Length; i++) {
+                    string[] fields = messages[i].Split(new char[] { '*' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (fields.Length < 3)
                         continue;
-                    string key = data2[0];
-                    if (data2[1] == "E") {
-                        if (data2[2] == "N") {
+                    string key = fields[0];
+                    if (fields[1] == "E") {
+                        if (fields[2] == "N") {
                             float[] values;
-                            if (FindEnemyIndexByKey(key) == -1 && TryParseFields(data2, 4, 3, out values)) {
-                                Enemy e = new Enemy(EnemyType.LoadEnemy(data2[3]), random, 100f);
+                            if (FindEnemyIndexByKey(key) == -1 && TryParseFields(fields, 4, 3, out values)) {
+                                Enemy e = new Enemy(EnemyType.LoadEnemy(fields[3]), random, 100f);
                                 e.Key = key;
                                 e.Position = new Vector2(values[0], values[1]);
                                 e.EnemyType.Speed = values[2];
                                 Enemies.Add(e);
                             }
                         }
-                        else if (data2[2] == "K") {
-                            int i2 = FindEnemyIndexByKey(key);
-                            if (i2 != -1) {
-                                KillEnemy(Enemies[i2], false);
-                                Enemies.Remove(Enemies[i2]);
+                        else if (fields[2] == "K") {
+                            int index = FindEnemyIndexByKey(key);
+                            if (index != -1) {
+                                KillEnemy(Enemies[index], false);
+                                Enemies.Remove(Enemies[index]);
                             }
                         }
-                        else if (data2[2] == "Pos") {
-                            int i2 = FindEnemyIndexByKey(key);
+                        else if (fields[2] == "Pos") {
+                            int index = FindEnemyIndexByKey(key);
                             float[] values;
-                            if (i2 != -1 && TryParseFields(data2, 3, 4, out values)) {
-                                Enemies[i2].Position = new Vector2(values[0], values[1]);
-                                Enemies[i2].Velocity = new Vector2(values[2], values[3]);
+                            if (index != -1 && TryParseFields(fields, 3, 4, out values)) {
+                                Enemies[index].Position = new Vector2(values[0], values[1]);
+                                Enemies[index].Velocity = new Vector2(values[2], values[3]);
                             }
                         }
                     }
-                    else if (data2[1] == "PU") {
-                        if (data2[2] == "N") {
+                    else if (fields[1] == "PU") {
+                        if (fields[2] == "N") {
                             float[] values;
-                            if (FindPickUpIndexByKey(key) == -1 && TryParseFields(data2, 4, 4, out values)) {
-                                PickUp pickUp = new PickUp(PickUpType.LoadPickUp(data2[3]));
+                            if (FindPickUpIndexByKey(key) == -1 && TryParseFields(fields, 4, 4, out values)) {
+                                PickUp pickUp = new PickUp(PickUpType.LoadPickUp(fields[3]));
                                 pickUp.Key = key;
                                 pickUp.Position = new Vector2(values[0], values[1]);
                                 pickUp.Velocity = new Vector2(values[2], values[3]);
@@ -926,70 +926,70 @@ namespace TwinStickShooter {
                             }
                         }
 
-                        else if (data2[2] == "Remove") {
-                            int i2 = FindPickUpIndexByKey(key);
-                            if (i2 != -1) {
-                                PickUps.Remove(PickUps[i2]);
+                        else if (fields[2] == "Remove") {
+                            int index = FindPickUpIndexByKey(key);
+                            if (index != -1) {
+                                PickUps.Remove(PickUps[index]);
                             }
                         }
                     }
-                    else if (data2[1] == "Pl") {
-                        if (data2[2] == "N") {
+                    else if (fields[1] == "Pl") {
+                        if (fields[2] == "N") {
                             if (FindPlayerIndexByKey(key) == -1) {
-                                PlayerData parse = new PlayerData();
-                                Player p = new Player(Content.Load<Texture2D>("txtrPlayer/Player"), parse, PlayerIndex.One);
+                                PlayerData playerData = new PlayerData();
+                                Player p = new Player(Content.Load<Texture2D>("txtrPlayer/Player"), playerData, PlayerIndex.One);
                                 p.Position = new Vector2(MapSize.X / 2, MapSize.Y / 2);
                                 p.Key = key;
                                 p.Local = false;
                                 Players.Add(p);
                             }
                         }
-                        int i2 = FindPlayerIndexByKey(key);
+                        int index = FindPlayerIndexByKey(key);
 
                         int onlineFrame;
-                        if (i2 != -1 && data2.Length > 3) {
-                            if (data2[2] != "N" && int.TryParse(data2[2], out onlineFrame) && onlineFrame >= Players[i2].OnlineFrame) {
-                                Players[i2].OnlineFrame = onlineFrame;
+                        if (index != -1 && fields.Length > 3) {
+                            if (fields[2] != "N" && int.TryParse(fields[2], out onlineFrame) && onlineFrame >= Players[index].OnlineFrame) {
+                                Players[index].OnlineFrame = onlineFrame;
                                 float[] values;
-                                if (data2[3] == "Pos" && TryParseFields(data2, 4, 5, out values)) {
+                                if (fields[3] == "Pos" && TryParseFields(fields, 4, 5, out values)) {
                                     Vector2 p = new Vector2(values[0], values[1]);
-                                    Vector2 pv = new Vector2(values[2], values[3]);
-                                    if ((p - Players[i2].Position).Length() > Players[i2].TotalPlayerSpeed * 3) {
-                                        Players[i2].Position = p;
-                                        Players[i2].VelocityDirection = pv;
+                                    Vector2 velocityDirection = new Vector2(values[2], values[3]);
+                                    if ((p - Players[index].Position).Length() > Players[index].TotalPlayerSpeed * 3) {
+                                        Players[index].Position = p;
+                                        Players[index].VelocityDirection = velocityDirection;
                                     }
                                     else {
-                                        Players[i2].VelocityDirection = OddsNEnds.NormalizeWithoutNA(p - Players[i2].Position);
+                                        Players[index].VelocityDirection = OddsNEnds.NormalizeWithoutNA(p - Players[index].Position);
                                     }
-                                    Players[i2].Rotation = values[4];
+                                    Players[index].Rotation = values[4];
                                 }
-                                else if (data2[3] == "S" && TryParseFields(data2, 4, 3 + Players[i2].TotalBulletCount, out values)) {
-                                    float VPD = values[0];
-                                    int bp = Players[i2].TotalBulletCount;
+                                else if (fields[3] == "S" && TryParseFields(fields, 4, 3 + Players[index].TotalBulletCount, out values)) {
+                                    float ParentSpeed = values[0];
+                                    int bulletCount = Players[index].TotalBulletCount;
                                     Vector2 Add = new Vector2(values[1], values[2]);
-                                    for (int j = 0; j < bp; j++) {
-                                        float BulletSpeed = values[3 + j];
-                                        Bullet B = new Bullet(new BulletType(bp, Players[i2].TotalDamage,
-                                            Players[i2].TotalRange, Players[i2].TotalBulletSpeed, Players[i2].TotalShotTime,
-                                            Players[i2].TotalSpread, Players[i2].Gun.strTexture, Players[i2].Gun.txtrBullet), Players[i2].Position + Add, BulletSpeed);
-                                        B.ParentVelocity = VPD * new Vector2((float)Math.Cos(BulletSpeed), (float)Math.Sin(BulletSpeed));
-                                        Players[i2].Bullets.Add(B);
+                                    for (int j = 0; j < bulletCount; j++) {
+                                        float BulletRotation = values[3 + j];
+                                        Bullet bullet = new Bullet(new BulletType(bulletCount, Players[index].TotalDamage,
+                                            Players[index].TotalRange, Players[index].TotalBulletSpeed, Players[index].TotalShotTime,
+                                            Players[index].TotalSpread, Players[index].Gun.strTexture, Players[index].Gun.txtrBullet), Players[index].Position + Add, BulletRotation);
+                                        bullet.ParentVelocity = ParentSpeed * new Vector2((float)Math.Cos(BulletRotation), (float)Math.Sin(BulletRotation));
+                                        Players[index].Bullets.Add(bullet);
                                     }
                                 }
-                                else if (data2[3] == "U" && data2.Length > 4) {
-                                    Players[i2].AddUpgrade(data2[4], false);
+                                else if (fields[3] == "U" && fields.Length > 4) {
+                                    Players[index].AddUpgrade(fields[4], false);
                                 }
-                                else if (data2[3] == "TU" && data2.Length > 4) {
-                                    Players[i2].AddTempUpgrade(data2[4], false);
+                                else if (fields[3] == "TU" && fields.Length > 4) {
+                                    Players[index].AddTempUpgrade(fields[4], false);
                                 }
-                                else if (data2[3] == "PU" && data2.Length > 5) {
-                                    Player p = Players[i2];
-                                    if (PickUp.AddPickUp(PickUpType.LoadPickUp(data2[4]), ref p)) {
-                                        int i3 = FindPickUpIndexByKey(data2[5]);
-                                        if (i3 != -1)
-                                            PickUps.Remove(PickUps[i3]);
+                                else if (fields[3] == "PU" && fields.Length > 5) {
+                                    Player p = Players[index];
+                                    if (PickUp.AddPickUp(PickUpType.LoadPickUp(fields[4]), ref p)) {
+                                        int pickUpIndex = FindPickUpIndexByKey(fields[5]);
+                                        if (pickUpIndex != -1)
+                                            PickUps.Remove(PickUps[pickUpIndex]);
                                     }
-                                    Players[i2] = p;
+                                    Players[index] = p;
                                 }
 
 

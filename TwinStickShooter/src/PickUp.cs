@@ -95,11 +95,11 @@ namespace TwinStickShooter
                             if (Player[i].Local)
                             {
 
-                                bool o = false;
+                                bool consumed = false;
                                 Player p = Player[i];
                                 // The entry is read into a local, passed by ref and stored back,
                                 // so any replacement AddPickUp makes to p is kept in the list.
-                                if (AddPickUp(PickUpType, ref p)) o = true;
+                                if (AddPickUp(PickUpType, ref p)) consumed = true;
                                 Player[i] = p;
 
                                 // Event format is ^, player key, *Pl*, online frame, *PU*, texture
@@ -109,7 +109,7 @@ namespace TwinStickShooter
                                 WindowsNetwork.AddToData(data);
                                 // Returns at the first colliding player, so an item is applied at
                                 // most once per frame.
-                                return o;
+                                return consumed;
                             }
                             else
                             {

@@ -293,7 +293,7 @@ namespace TwinStickShooter
 
         public void UpdateInput(GamePadState gs, KeyboardState ks, MouseState ms, Vector2 MapPosition)
         {
-            string STuff = "";
+            string networkData = "";
             if (Local)
             {
                 PrevKS = ks;
@@ -354,7 +354,7 @@ namespace TwinStickShooter
             // send movement data
             if (Math.IEEERemainder(frame, 1) == 0)
             {
-                STuff = "^" + Key + "*Pl*" + OnlineFrame + "*Pos*" + (int)(Position.X) + "*" + (int)(Position.Y) + "*" + VelocityDirection.X + "*" + VelocityDirection.Y + "*" + Rotation;
+                networkData = "^" + Key + "*Pl*" + OnlineFrame + "*Pos*" + (int)(Position.X) + "*" + (int)(Position.Y) + "*" + VelocityDirection.X + "*" + VelocityDirection.Y + "*" + Rotation;
             }
             if (ShotTime <= 0 && Local)
             {
@@ -374,18 +374,18 @@ namespace TwinStickShooter
                 if (VelocityDirection != Vector2.Zero)
                 {
                     ShotTime = TotalShotTime;
-                    STuff = "^" + Key + "*Pl*" + OnlineFrame + "*Pos*" + (int)(Position.X) + "*" + (int)(Position.Y) + "*" + this.VelocityDirection.X + "*" + this.VelocityDirection.Y + "*" + Rotation;
+                    networkData = "^" + Key + "*Pl*" + OnlineFrame + "*Pos*" + (int)(Position.X) + "*" + (int)(Position.Y) + "*" + this.VelocityDirection.X + "*" + this.VelocityDirection.Y + "*" + Rotation;
                     for (int i = 0; i < GunPositions.Count; i++)
                     {
                         Vector2 offset = new Vector2((float)Math.Cos(Rotation) * GunPositions[i].X - (float)Math.Sin(Rotation) * GunPositions[i].Y,
                             (float)Math.Sin(Rotation) * GunPositions[i].X + (float)Math.Cos(Rotation) * GunPositions[i].Y);
-                        STuff += "^" + Key + "*Pl*" + OnlineFrame + "*S*" + TotalBulletSpeed + "*" + (int)(offset.X) + "*" + (int)(offset.Y);
+                        networkData += "^" + Key + "*Pl*" + OnlineFrame + "*S*" + TotalBulletSpeed + "*" + (int)(offset.X) + "*" + (int)(offset.Y);
                         for (int j = 0; j < TotalBulletCount; j++)
                         {
                             Score--;
-                            float RotationTemp = OddsNEnds.ATan(VelocityDirection) - MathHelper.PiOver2 + random.Next((int)(-TotalSpread * 1000f), (int)(TotalSpread * 1000f)) / 1000f;
-                            STuff += "*" + RotationTemp;
-                            Vector2 Velocity = new Vector2((float)Math.Cos(RotationTemp), (float)Math.Sin(RotationTemp));
+                            float BulletRotation = OddsNEnds.ATan(VelocityDirection) - MathHelper.PiOver2 + random.Next((int)(-TotalSpread * 1000f), (int)(TotalSpread * 1000f)) / 1000f;
+                            networkData += "*" + BulletRotation;
+                            Vector2 Velocity = new Vector2((float)Math.Cos(BulletRotation), (float)Math.Sin(BulletRotation));
                             Bullet bullet = new Bullet(new BulletType(TotalBulletCount, TotalDamage / Math.Max(1,(GlobalStuff.Difficulty / 2)), TotalRange, TotalBulletSpeed, TotalShotTime, TotalSpread, Gun.strTexture, Gun.txtrBullet), Position + offset,
                                 OddsNEnds.ATan(Velocity) - MathHelper.PiOver2);
                             bullet.ParentVelocity = TotalPlayerSpeed * Velocity;
@@ -396,7 +396,7 @@ namespace TwinStickShooter
             }
             if (Local)
             {
-                WindowsNetwork.AddToData(STuff);
+                WindowsNetwork.AddToData(networkData);
                 OnlineFrame++;
             }
         }
